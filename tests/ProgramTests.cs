@@ -42,20 +42,17 @@ namespace Sybase.UnwiredPlatform.DeviceEmulatorManager.Tests
 
         [Theory]
         // platform and skin: the emulator that EMULATOR_TABLE names
-        [InlineData("Windows Mobile 5.0 Pocket PC VGA Emulator", "Windows Mobile 5.0 Pocket PC", "pocketpcsp480640")]
+        [InlineData("Windows Mobile 5.0 Pocket PC VGA Emulator", "start", "Windows Mobile 5.0 Pocket PC", "pocketpcsp480640")]
         // an emulator name as the fourth argument wins over the table
-        [InlineData("Pocket PC Device", "Windows Mobile 5.0 Pocket PC", "pocketpcsp480640", "Pocket PC Device")]
+        [InlineData("Pocket PC Device", "start", "Windows Mobile 5.0 Pocket PC", "pocketpcsp480640", "Pocket PC Device")]
         // Windows Mobile 6 SDK absent: its 5.0 SDK, first emulator whose name holds "Emulator"
-        [InlineData("Windows Mobile 5.0 Pocket PC VGA Emulator", "Windows Mobile 6 Professional", "pocketpcsp480640")]
+        [InlineData("Windows Mobile 5.0 Pocket PC VGA Emulator", "start", "Windows Mobile 6 Professional", "pocketpcsp480640")]
         // no platform and skin: the default emulator, found in any category
-        [InlineData("USA Windows Mobile 5.0 Pocket PC R2 Emulator")]
-        public void StartCradlesTheEmulatorFoundAndLeavesTheOthers(string expected, params string[] args)
+        [InlineData("USA Windows Mobile 5.0 Pocket PC R2 Emulator", "start")]
+        public void StartCradlesTheEmulatorFoundAndLeavesTheOthers(string expected, params string[] command)
         {
             using (EmulatorsFile file = new EmulatorsFile())
             {
-                string[] command = new string[args.Length + 1];
-                command[0] = "start";
-                args.CopyTo(command, 1);
                 Assert.Equal(Error.Success, this.Run(file.Path, command));
                 foreach (string line in File.ReadAllLines(file.Path))
                 {
@@ -69,7 +66,7 @@ namespace Sybase.UnwiredPlatform.DeviceEmulatorManager.Tests
         public void ResetHardRecradlesACradledEmulatorAndSkipsOneNotCradled()
         {
             string vga = "Windows Mobile 5.0 Pocket PC VGA Emulator";
-            using (EmulatorsFile file = new EmulatorsFile(EmulatorsFile.Lines.Replace(vga + "|{00000000-0000-0000-0000-000000000002}|EMU_NOT_RUNNING", vga + "|{00000000-0000-0000-0000-000000000002}|EMU_CRADLED")))
+            using (EmulatorsFile file = new EmulatorsFile(EmulatorsFile.Lines.Replace("000002}|EMU_NOT_RUNNING", "000002}|EMU_CRADLED")))
             {
                 Assert.Equal(Error.Success, this.Run(file.Path, "reset", "hard", "Windows Mobile 5.0 Pocket PC", "pocketpcsp480640"));
                 Assert.Contains("Reset(0) " + vga, this._errors);
