@@ -100,9 +100,10 @@ namespace Sybase.UnwiredPlatform.DeviceEmulatorManager
         /// </summary>
         private void FireEvents()
         {
-            if (this._refreshRequired != null)
+            MethodInvoker refreshRequired = this._refreshRequired;
+            if (refreshRequired != null)
             {
-                this._refreshRequired();
+                refreshRequired();
             }
         }
         # endregion
