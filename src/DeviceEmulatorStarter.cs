@@ -22,7 +22,7 @@ namespace Sybase.UnwiredPlatform.DeviceEmulatorManager
         public static readonly String DEFAULT_EMULATOR
             = "USA Windows Mobile 5.0 Pocket PC R2 Emulator";
 
-        // virtual emulator <skinID, platformID, emulatorName>
+        // virtual emulator <skinID, sdkName, emulatorName>
         static String[,] EMULATOR_TABLE = new String[,]
             {
             { "pocketpcsp240320", "Windows Mobile 5.0 Pocket PC SDK", "USA Windows Mobile 5.0 Pocket PC R2 Emulator" },
@@ -336,14 +336,14 @@ namespace Sybase.UnwiredPlatform.DeviceEmulatorManager
             }
         }
 
-        // return the emulator name from emulatorTable with skinID and sdkName
-        private static String FindEmulatorName(String platformName, String skinID)
+        // return the emulator name from EMULATOR_TABLE with skinID and sdkName
+        private static String FindEmulatorName(String sdkName, String skinID)
         {
             // Stops at the null sentinel row, so the table must keep it last.
             for (int i = 0; EMULATOR_TABLE[i, 0] != null; i++)
             {
                 if (EMULATOR_TABLE[i, 0] == skinID
-                     && EMULATOR_TABLE[i, 1] == platformName)
+                     && EMULATOR_TABLE[i, 1] == sdkName)
                     return EMULATOR_TABLE[i, 2];
             }
             return DEFAULT_EMULATOR;
