@@ -25,7 +25,7 @@ namespace Sybase.UnwiredPlatform.DeviceEmulatorManager
             {
                 if (args[0].Equals("start"))
                 {
-                    String targetPlatForm = "";
+                    String targetPlatform = "";
                     String skinID = "";
                     String emulatorName = "";
 
@@ -33,7 +33,7 @@ namespace Sybase.UnwiredPlatform.DeviceEmulatorManager
                     // makes the starter use the default emulator name.
                     if (args.Length >= 3)
                     {
-                        targetPlatForm = args[1];
+                        targetPlatform = args[1];
                         skinID = args[2];
 
                         // An emulator name is read only when exactly four arguments are given.
@@ -42,11 +42,11 @@ namespace Sybase.UnwiredPlatform.DeviceEmulatorManager
                             emulatorName = args[3];
                         }
                     }
-                    Environment.ExitCode = (int)DeviceEmulatorStarter.StartEmulator(targetPlatForm, skinID, emulatorName);
+                    Environment.ExitCode = (int)DeviceEmulatorStarter.StartEmulator(targetPlatform, skinID, emulatorName);
                 }
                 else if (args[0].Equals("reset"))
                 {
-                    String targetPlatForm = "";
+                    String targetPlatform = "";
                     String skinID = "";
                     String emulatorName = "";
                     Boolean softReset = true;
@@ -63,7 +63,7 @@ namespace Sybase.UnwiredPlatform.DeviceEmulatorManager
                             softReset = true;
                         }
 
-                        targetPlatForm = args[2];
+                        targetPlatform = args[2];
                         skinID = args[3];
 
                         if (args.Length == 5)
@@ -71,7 +71,7 @@ namespace Sybase.UnwiredPlatform.DeviceEmulatorManager
                             emulatorName = args[4];
                         }
                     }
-                    Environment.ExitCode = (int)DeviceEmulatorStarter.ResetEmulator(softReset, targetPlatForm, skinID, emulatorName);
+                    Environment.ExitCode = (int)DeviceEmulatorStarter.ResetEmulator(softReset, targetPlatform, skinID, emulatorName);
                 }
                 else
                 {
