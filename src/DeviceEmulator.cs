@@ -57,8 +57,7 @@ namespace Sybase.UnwiredPlatform.DeviceEmulatorManager
         /// </summary>
         public void Reset(bool softReset)
         {
-            int trueOrFalse = (softReset) ? 1 : 0;
-            this._nativeDeviceEmulatorManagerVMID.Reset(trueOrFalse);
+            this._nativeDeviceEmulatorManagerVMID.Reset(softReset ? 1 : 0);
         }
 
         public void SetConfiguration(string configurationXmlAsString)
@@ -71,8 +70,7 @@ namespace Sybase.UnwiredPlatform.DeviceEmulatorManager
         /// </summary>
         public void Shutdown(bool saveState)
         {
-            int trueOrFalse = (saveState) ? 1 : 0;
-            this._nativeDeviceEmulatorManagerVMID.Shutdown(trueOrFalse);
+            this._nativeDeviceEmulatorManagerVMID.Shutdown(saveState ? 1 : 0);
         }
 
         /// <summary>

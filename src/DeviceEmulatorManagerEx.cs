@@ -66,10 +66,9 @@ namespace Sybase.UnwiredPlatform.DeviceEmulatorManager
                 this._nativeDeviceEmulatorManager.UnRegisterRefreshEvent();
                 this._shutDownRequested = true;
                 this._refreshEvent.Set();
-                bool stopped = this._refreshEventThread.Join(_shutDownEventTimeoutMilliseconds);
                 // The thread gets one second to finish; after that it is aborted so shutdown does
                 // not hang.
-                if (!stopped)
+                if (!this._refreshEventThread.Join(_shutDownEventTimeoutMilliseconds))
                 {
                     this._refreshEventThread.Abort();
                 }
@@ -136,8 +135,7 @@ namespace Sybase.UnwiredPlatform.DeviceEmulatorManager
 
         public void ShowManagerUI(bool show)
         {
-            int trueOrFalse = show ? 1 : 0;
-            this._nativeDeviceEmulatorManager.ShowManagerUI(trueOrFalse);
+            this._nativeDeviceEmulatorManager.ShowManagerUI(show ? 1 : 0);
         }
 
         /// <summary>
