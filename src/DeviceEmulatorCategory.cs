@@ -34,18 +34,11 @@ namespace Sybase.UnwiredPlatform.DeviceEmulatorManager
         {
             get
             {
-                DeviceEmulatorSdkCollection sdkc;
                 if (null == this._sdks)
                 {
-                    List<DeviceEmulatorSdk> sdkList = this.BuildSdkList();
-                    sdkc = new DeviceEmulatorSdkCollection(sdkList);
-                    this._sdks = sdkc;
+                    this._sdks = new DeviceEmulatorSdkCollection(this.BuildSdkList());
                 }
-                else
-                {
-                    sdkc = this._sdks;
-                }
-                return sdkc;
+                return this._sdks;
             }
         }
 
@@ -57,8 +50,7 @@ namespace Sybase.UnwiredPlatform.DeviceEmulatorManager
                 this._nativeEnumManagerSDKs.Reset();
                 while (true)
                 {
-                    DeviceEmulatorSdk sdk = new DeviceEmulatorSdk(this);
-                    deviceSdkList.Add(sdk);
+                    deviceSdkList.Add(new DeviceEmulatorSdk(this));
                     this._nativeEnumManagerSDKs.MoveNext();
                 }
             }

@@ -168,18 +168,11 @@ namespace Sybase.UnwiredPlatform.DeviceEmulatorManager
         {
             get
             {
-                DeviceEmulatorCategoryCollection dec;
                 if (this._categories == null)
                 {
-                    List<DeviceEmulatorCategory> categoryList = this.BuildCategoryList();
-                    dec = new DeviceEmulatorCategoryCollection(categoryList);
-                    this._categories = dec;
+                    this._categories = new DeviceEmulatorCategoryCollection(this.BuildCategoryList());
                 }
-                else
-                {
-                    dec = this._categories;
-                }
-                return dec;
+                return this._categories;
             }
         }
 
@@ -194,8 +187,7 @@ namespace Sybase.UnwiredPlatform.DeviceEmulatorManager
                 // category and then advances.
                 while (true)
                 {
-                    DeviceEmulatorCategory category = new DeviceEmulatorCategory(this);
-                    deviceCategoryList.Add(category);
+                    deviceCategoryList.Add(new DeviceEmulatorCategory(this));
                     this._nativeDeviceEmulatorManager.MoveNext();
                 }
             }

@@ -38,20 +38,13 @@ namespace Sybase.UnwiredPlatform.DeviceEmulatorManager
         {
             get
             {
-                DeviceEmulatorCollection dec;
                 // The emulator list is built on first use and then cached; nothing here clears it,
                 // so later changes in the manager are not seen.
                 if (this._deviceEmulators == null)
                 {
-                    List<DeviceEmulator> emulatorList = this.BuildDeviceEmulatorList();
-                    dec = new DeviceEmulatorCollection(emulatorList);
-                    this._deviceEmulators = dec;
+                    this._deviceEmulators = new DeviceEmulatorCollection(this.BuildDeviceEmulatorList());
                 }
-                else
-                {
-                    dec = this._deviceEmulators;
-                }
-                return dec;
+                return this._deviceEmulators;
             }
         }
 
@@ -67,8 +60,7 @@ namespace Sybase.UnwiredPlatform.DeviceEmulatorManager
                 // a COMException from GetVMID or MoveNext ends it.
                 while (true)
                 {
-                    DeviceEmulator emulator = new DeviceEmulator(this);
-                    deviceEmulatorList.Add(emulator);
+                    deviceEmulatorList.Add(new DeviceEmulator(this));
                     this._nativeEnumVMIDs.MoveNext();
                 }
             }
